@@ -3,7 +3,6 @@ using MiniExcelLibs;
 using Newtonsoft.Json;
 using RSecurityBackend.Models.Auth.ViewModels;
 using RSecurityBackend.Models.Generic;
-using RSecurityBackend.Models.Token;
 using System.Globalization;
 using System.Net;
 using TadbirTaxService.Models.Import;
@@ -325,69 +324,69 @@ public partial class MainForm : Form
         // mapping that lacks one of these options, or holds it twice, throws here before any file
         // is read. bool.Parse accepts only "True" or "False" (any case, surrounding whitespace
         // allowed).
-        var recomputeSums =
+        bool recomputeSums =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(recomputeSums)).Single().OptionValue);
-        var autoFix =
+        bool autoFix =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(autoFix)).Single().OptionValue);
-        var innoIsDecimal =
+        bool innoIsDecimal =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(innoIsDecimal)).Single().OptionValue);
-        var reassignInnos =
+        bool reassignInnos =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(reassignInnos)).Single().OptionValue);
-        var isJalali =
+        bool isJalali =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(isJalali)).Single().OptionValue);
-        var dateTimeFormat =
+        string dateTimeFormat =
             selectedMapping.Options
                 .Where(o => o.OptionName == nameof(dateTimeFormat)).Single().OptionValue;
-        var reassignDateTime =
+        bool reassignDateTime =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(reassignDateTime)).Single().OptionValue);
-        var unitName =
+        bool unitName =
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(unitName)).Single().OptionValue);
         // Indicator options are JSON objects. Their keys are the fixed labels matched in
         // _ImportExcel, and their values are the cell text that stands for each label. A JSON null
         // yields a null dictionary, which is passed on with the null-forgiving operator.
-        var invoiceTypeIndicator =
+        Dictionary<string, string>? invoiceTypeIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(invoiceTypeIndicator)).Single().OptionValue);
-        var invoicePatternIndicator =
+        Dictionary<string, string>? invoicePatternIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(invoicePatternIndicator)).Single().OptionValue);
-        var invoiceSubjectIndicator =
+        Dictionary<string, string>? invoiceSubjectIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(invoiceSubjectIndicator)).Single().OptionValue);
-        var invoicePersonTypeIndicator =
+        Dictionary<string, string>? invoicePersonTypeIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(invoicePersonTypeIndicator)).Single().OptionValue);
-        var flightTypeIndicator =
+        Dictionary<string, string>? flightTypeIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(flightTypeIndicator)).Single().OptionValue);
-        var paymentTypeIndicator =
+        Dictionary<string, string>? paymentTypeIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(paymentTypeIndicator)).Single().OptionValue);
-        var paymentMeansIndicator =
+        Dictionary<string, string>? paymentMeansIndicator =
             JsonConvert.DeserializeObject<Dictionary<string, string>>(
                 selectedMapping.Options
                     .Where(o => o.OptionName == nameof(paymentMeansIndicator)).Single().OptionValue);
         // These two options may be missing from a mapping. A missing option counts as false
         // instead of throwing.
-        var taxIdMustMatchMemoryId =
+        bool taxIdMustMatchMemoryId =
             selectedMapping.Options.Any(o => o.OptionName == nameof(taxIdMustMatchMemoryId)) &&
             bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(taxIdMustMatchMemoryId)).Single().OptionValue);
 
-        var updateStatusIfTaxIdExists =
+        bool updateStatusIfTaxIdExists =
             selectedMapping.Options.Any(o => o.OptionName == nameof(updateStatusIfTaxIdExists))
             && bool.Parse(selectedMapping.Options
                 .Where(o => o.OptionName == nameof(updateStatusIfTaxIdExists)).Single().OptionValue);

@@ -1,0 +1,22 @@
+namespace TadbirTaxService.Models.Workspace;
+
+/// <summary>
+/// A workspace (a company) with its tax information, as the service lists them.
+/// </summary>
+public class WorkspaceExViewModel
+{
+    public WorkspaceViewModel Workspace { get; set; } = new();
+    public WorkspaceTaxInfo TaxInfo { get; set; } = new();
+}
+
+public class WorkspaceViewModel
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = "";
+}
+
+public class WorkspaceTaxInfo
+{
+    public string? FactorsNote1 { get; set; }
+    public string? TaxMemoryId { get; set; }
+}
