@@ -62,7 +62,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.DeleteAsync(
-                    $"https://api.taxinvoice.example/api/users/delsession?userId={loggedOnUser.User.Id}&sessionId={Settings.Default.SessionId}");
+                    $"{Settings.Default.ApiUrl}/api/users/delsession?userId={loggedOnUser.User.Id}&sessionId={Settings.Default.SessionId}");
             // When the server refuses, the local settings are kept and the user stays signed in.
             // The body is expected to be a JSON string message.
             if (lRes.StatusCode != HttpStatusCode.OK)
@@ -138,7 +138,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.GetAsync(
-                    "https://api.taxinvoice.example/api/workspace/ex?onlyActive=true&onlyOwned=false&onlyMember=false");
+                    $"{Settings.Default.ApiUrl}/api/workspace/ex?onlyActive=true&onlyOwned=false&onlyMember=false");
             if (lRes.StatusCode != HttpStatusCode.OK)
             {
                 this.Cursor = Cursors.Default;
@@ -157,6 +157,7 @@ public partial class MainForm : Form
                 {
                     Settings.Default.WorkspacesJson = json;
                     Settings.Default.Save();
+                    cmbWorkspace.Items.Clear();
                     cmbWorkspace.Items.AddRange(ws);
                     if (ws.Any(w => w.Workspace.Id == Settings.Default.WorkspaceId))
                     {
@@ -203,7 +204,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.GetAsync(
-                    $"https://api.taxinvoice.example/api/excelmapping/{Settings.Default.WorkspaceId}");
+                    $"{Settings.Default.ApiUrl}/api/excelmapping/{Settings.Default.WorkspaceId}");
             if (lRes.StatusCode != HttpStatusCode.OK)
             {
                 this.Cursor = Cursors.Default;
@@ -770,7 +771,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.PostAsync(
-                    $"https://api.taxinvoice.example/api/invoice/{Settings.Default.WorkspaceId}",
+                    $"{Settings.Default.ApiUrl}/api/invoice/{Settings.Default.WorkspaceId}",
                     new StringContent(JsonConvert.SerializeObject(invoice), System.Text.Encoding.UTF8,
                         "application/json"));
             if (lRes.StatusCode != HttpStatusCode.OK)
@@ -801,7 +802,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.PostAsync(
-                    $"https://api.taxinvoice.example/api/invoice/{Settings.Default.WorkspaceId}/batch",
+                    $"{Settings.Default.ApiUrl}/api/invoice/{Settings.Default.WorkspaceId}/batch",
                     new StringContent(JsonConvert.SerializeObject(invoice), System.Text.Encoding.UTF8,
                         "application/json"));
             if (lRes.StatusCode != HttpStatusCode.OK)
@@ -833,7 +834,7 @@ public partial class MainForm : Form
             await MoaddiyanSessionChecker.PrepareClientAsync(client);
             var lRes =
                 await client.GetAsync(
-                    $"https://api.taxinvoice.example/api/invoice/{Settings.Default.WorkspaceId}/last");
+                    $"{Settings.Default.ApiUrl}/api/invoice/{Settings.Default.WorkspaceId}/last");
             if (lRes.StatusCode != HttpStatusCode.OK)
             {
                 MessageBox.Show(

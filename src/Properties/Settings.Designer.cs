@@ -130,4 +130,14 @@ internal sealed partial class Settings : global::System.Configuration.Applicatio
             this["MappingId"] = value;
         }
     }
+
+    [global::System.Configuration.ApplicationScopedSettingAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("https://api.taxinvoice.example")]
+    public string ApiUrl
+    {
+        get
+        {
+            return ((string)(this["ApiUrl"]));
+        }
+    }
 }

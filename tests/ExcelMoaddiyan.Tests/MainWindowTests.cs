@@ -1,5 +1,8 @@
 using ExcelMoaddiyan.Properties;
 
+// The tests share the program's settings and its one UI thread, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ExcelMoaddiyan.Tests;
 
 public class MainWindowTests
@@ -10,9 +13,12 @@ public class MainWindowTests
         Settings.Default.IgnoreTopRows = 3;
         Settings.Default.MaxInvoiceSave = 25;
 
-        using var form = new MainForm();
+        Ui.Run(() =>
+        {
+            using var form = new MainForm();
 
-        Assert.Equal(3, ((NumericUpDown)form.Controls["numIgnoreTopRows"]).Value);
-        Assert.Equal(25, ((NumericUpDown)form.Controls["numMaxInvoiceSave"]).Value);
+            Assert.Equal(3, Ui.Get<NumericUpDown>(form, "numIgnoreTopRows").Value);
+            Assert.Equal(25, Ui.Get<NumericUpDown>(form, "numMaxInvoiceSave").Value);
+        });
     }
 }

@@ -9,6 +9,11 @@ public class ExcelMapping
     public string Name { get; set; } = "";
     public List<ExcelMappingOption> Options { get; set; } = new();
     public List<ExcelColumnMapping> Mappings { get; set; } = new();
+
+    /// <summary>
+    /// The mapping box shows each mapping by its name.
+    /// </summary>
+    public override string ToString() => Name;
 }
 
 public class ExcelMappingOption

@@ -7,6 +7,11 @@ public class WorkspaceExViewModel
 {
     public WorkspaceViewModel Workspace { get; set; } = new();
     public WorkspaceTaxInfo TaxInfo { get; set; } = new();
+
+    /// <summary>
+    /// The workspace box shows each workspace by its name.
+    /// </summary>
+    public override string ToString() => Workspace.Name;
 }
 
 public class WorkspaceViewModel
