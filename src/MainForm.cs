@@ -694,8 +694,10 @@ public partial class MainForm : Form
                 }
             }
             // The list is sorted again after renumbering. New numbers were handed out in the
-            // previous sort order, so the order is unchanged.
-            var sortedInvoices = invoices.OrderBy(a => a.InvoiceNumber).ThenBy(a => a.DateTime).ToArray();
+            // previous sort order, so the order is unchanged. As in the one-by-one path, invoices
+            // whose tax id lacks the workspace memory id are not uploaded.
+            var sortedInvoices = invoices.Where(invoice => !taxIdMustMatchMemoryId || string.IsNullOrEmpty(invoice.TaxId) || invoice.TaxId.Contains(wsTaxInfo.TaxMemoryId))
+                .OrderBy(a => a.InvoiceNumber).ThenBy(a => a.DateTime).ToArray();
             var lastSavedIndex = 0;
             // lastSavedIndex is the exclusive end of the chunk. Example: 2,500 invoices with a
             // maximum of 1,000 give chunks [0,1000), [1000,2000) and [2000,2500).
@@ -1204,7 +1206,7 @@ public partial class MainForm : Form
                         if (invoice.SalerBranchCode.Length > 4)
                         {
                             invoice.SalerBranchCode = val[(val.Length - 3)..].Trim();
-                            invoice.SalerBranchCode = val[..(val.Length - 4)].Trim();
+                            invoice.SalerBranchName = val[..(val.Length - 4)].Trim();
                         }
                         break;
                     case ImportFieldType.BuyerBranchCode:
@@ -1784,7 +1786,7 @@ public partial class MainForm : Form
                         invoice.DestinationCountryCode = val;
                         if (!IntamediaCountry.Countries.Any(c => c.Code == invoice.DestinationCountryCode))
                             continue;
-                        invoice.OriginCountryName = IntamediaCountry.Countries.Where(c => c.Code == invoice.DestinationCountryCode).Single().Name;
+                        invoice.DestinationCountryName = IntamediaCountry.Countries.Where(c => c.Code == invoice.DestinationCountryCode).Single().Name;
                         break;
                     case ImportFieldType.DestinationCity:
                         invoice.DestinationCityCode = val;

@@ -21,6 +21,7 @@ public class IntamediaInvoice
     public IntamediaInvoiceSubject InvoiceSubject { get; set; } = IntamediaInvoiceSubject.Main;
     public string? SalerEccCode { get; set; }
     public string? SalerBranchCode { get; set; }
+    public string? SalerBranchName { get; set; }
     public string? SalerCustomsLicenceNo { get; set; }
     public string? SalerCustomsCode { get; set; }
     public string? SalerContractNo { get; set; }
@@ -71,6 +72,7 @@ public class IntamediaInvoice
     public string? OriginCityCode { get; set; }
     public string? OriginCityName { get; set; }
     public string? DestinationCountryCode { get; set; }
+    public string? DestinationCountryName { get; set; }
     public string? DestinationCityCode { get; set; }
     public string? DestinationCityName { get; set; }
     public string? TransmitterId { get; set; }
@@ -83,18 +85,47 @@ public class IntamediaInvoice
     public List<IntamediaInvoiceShippingGood>? ShippingGoods { get; set; }
 
     /// <summary>
-    /// Reads the invoice number and date that a tax id holds.
+    /// Reads the invoice number and date that a 22-character tax id holds: 6 characters of memory
+    /// id, 5 hex digits of the invoice date as days since 1970-01-01, 10 hex digits of the invoice's
+    /// serial number, and one check digit.
     /// </summary>
     public static (long InvoiceNumber, DateTime DateTime) DecomposeTaxId(string taxId)
     {
-        throw new NotImplementedException();
+        var days = Convert.ToInt32(taxId.Substring(6, 5), 16);
+        var serial = Convert.ToInt64(taxId.Substring(11, 10), 16);
+        return (serial, new DateTime(1970, 1, 1).AddDays(days));
     }
 
     /// <summary>
-    /// Recomputes the items' derived amounts and the invoice's sums.
+    /// Recomputes each item's amounts whose names spell their formula from their parts, then the
+    /// invoice's sums from its items.
     /// </summary>
     public void AutoFix()
     {
-        throw new NotImplementedException();
+        var items = Items ?? new List<IntamediaInvoiceItem>();
+        foreach (var item in items)
+        {
+            item.AmountByUnitPrice = item.Amount * item.UnitPrice;
+            item.AmountByUnitPriceMinusDiscount = item.AmountByUnitPrice - item.Discount;
+            item.ValueAddedTaxRateInPercentByAmountByUnitPriceMinusDiscountDiv100 =
+                item.ValueAddedTaxRateInPercent * item.AmountByUnitPriceMinusDiscount / 100;
+            item.OtherTax1RateInPercentByAmountByUnitPriceMinusDiscountDiv100 =
+                item.OtherTax1RateInPercent * item.AmountByUnitPriceMinusDiscount / 100;
+            item.OtherTax2RateInPercentByAmountByUnitPriceMinusDiscountDiv100 =
+                item.OtherTax2RateInPercent * item.AmountByUnitPriceMinusDiscount / 100;
+            item.GoldConstructionCostPlusGoldSalerProfitPlusGoldBrokerShare =
+                item.GoldConstructionCost + item.GoldSalerProfit + item.GoldBrokerShare;
+            item.FinalPrice = item.AmountByUnitPriceMinusDiscount
+                              + item.ValueAddedTaxRateInPercentByAmountByUnitPriceMinusDiscountDiv100
+                              + item.OtherTax1RateInPercentByAmountByUnitPriceMinusDiscountDiv100
+                              + item.OtherTax2RateInPercentByAmountByUnitPriceMinusDiscountDiv100;
+        }
+        SumOfItemPriceNotIncludingDiscounts = items.Sum(i => i.AmountByUnitPrice);
+        SumOfItemDiscounts = items.Sum(i => i.Discount);
+        SumOfItemTotalPriceMinusDiscounts = items.Sum(i => i.AmountByUnitPriceMinusDiscount);
+        SumOfItemValueAddedPrices = items.Sum(i => i.ValueAddedTaxRateInPercentByAmountByUnitPriceMinusDiscountDiv100);
+        SumOfItemOtherTaxes = items.Sum(i => i.OtherTax1RateInPercentByAmountByUnitPriceMinusDiscountDiv100
+                                             + i.OtherTax2RateInPercentByAmountByUnitPriceMinusDiscountDiv100);
+        TotalBill = items.Sum(i => i.FinalPrice);
     }
 }
