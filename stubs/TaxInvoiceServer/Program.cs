@@ -1,6 +1,7 @@
 // Stand-in for the tax-invoice web service that ExcelMoaddiyan talks to, which can't be had here.
 // It signs in the one user of seed.json, serves that user's workspaces and Excel mappings, and keeps
-// the invoices it is sent, writing each workspace's invoices to <data>/<workspaceId>.json.
+// the invoices it is sent, writing each workspace's invoices to <data>/<workspaceId>.json and the
+// live sessions to <data>/sessions.json.
 // Start: dotnet run --project stubs/TaxInvoiceServer -- --urls http://127.0.0.1:5080 [--data DIR]
 using System.Collections.Concurrent;
 using System.Text;
@@ -18,8 +19,12 @@ var jsonSettings = new JsonSerializerSettings { ContractResolver = new CamelCase
 var seed = JsonConvert.DeserializeObject<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")))!;
 var dataFolder = app.Configuration["data"] ?? Path.Combine(builder.Environment.ContentRootPath, "data");
 Directory.CreateDirectory(dataFolder);
-// token -> session id of the seeded user
-var sessions = new ConcurrentDictionary<string, Guid>();
+// token -> session id of the seeded user, kept in the data folder so that a restart keeps them
+var sessionsFile = Path.Combine(dataFolder, "sessions.json");
+var sessions = File.Exists(sessionsFile)
+    ? JsonConvert.DeserializeObject<ConcurrentDictionary<string, Guid>>(File.ReadAllText(sessionsFile))!
+    : new ConcurrentDictionary<string, Guid>();
+void SaveSessions() => File.WriteAllText(sessionsFile, JsonConvert.SerializeObject(sessions));
 var invoices = seed.Workspaces.ToDictionary(w => w.Workspace.Id, w =>
 {
     var file = Path.Combine(dataFolder, $"{w.Workspace.Id}.json");
@@ -59,6 +64,7 @@ app.MapPost("/api/users/login", async (HttpRequest request) =>
         SessionId = Guid.NewGuid()
     };
     sessions[user.Token] = user.SessionId;
+    SaveSessions();
     return Json(user);
 });
 
@@ -67,6 +73,7 @@ app.MapDelete("/api/users/delsession", (Guid userId, Guid sessionId) =>
     var session = sessions.FirstOrDefault(s => s.Value == sessionId);
     if (userId != seed.User.Id || session.Key == null || !sessions.TryRemove(session.Key, out _))
         return Json("نشست یافت نشد.", StatusCodes.Status400BadRequest);
+    SaveSessions();
     return Json(true);
 });
 
