@@ -19,6 +19,7 @@ public static class Ui
         var thread = new Thread(() =>
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            MessageBoxes.Start();
             foreach (var work in Work.GetConsumingEnumerable())
                 work();
         }) { IsBackground = true };
@@ -32,6 +33,7 @@ public static class Ui
         using var done = new ManualResetEventSlim();
         Work.Add(() =>
         {
+            MessageBoxes.Unexpected.Clear();
             try
             {
                 body();
@@ -45,6 +47,9 @@ public static class Ui
         done.Wait();
         if (error != null)
             ExceptionDispatchInfo.Capture(error).Throw();
+        var unexpected = MessageBoxes.Unexpected.ToList();
+        MessageBoxes.Unexpected.Clear();
+        Assert.Empty(unexpected);
     }
 
     public static void PumpUntil(Func<bool> done)
@@ -95,31 +100,43 @@ public static class Ui
 
 /// <summary>
 /// Answers the message boxes that the program shows, in turn, with the queued answers (OK once they
-/// run out), and keeps their texts.
+/// run out), and keeps their texts. Boxes shown while no test waits for any are answered OK as
+/// well, so that none blocks the UI thread, and Ui.Run fails on them.
 /// </summary>
 public sealed class MessageBoxes : IDisposable
 {
+    private static readonly HashSet<Form> Answered = new();
+    private static MessageBoxes? _current;
     private readonly Queue<DialogResult> _answers;
-    private readonly System.Windows.Forms.Timer _timer = new() { Interval = 50 };
-    private readonly HashSet<Form> _answered = new();
 
     public MessageBoxes(params DialogResult[] answers)
     {
         _answers = new Queue<DialogResult>(answers);
-        _timer.Tick += (_, _) =>
-        {
-            foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
-            {
-                if (!_answered.Add(box))
-                    continue;
-                Shown.Add(Ui.Get<string>(box, "msgbox_text"));
-                box.DialogResult = _answers.Count > 0 ? _answers.Dequeue() : DialogResult.OK;
-            }
-        };
-        _timer.Start();
+        _current = this;
     }
+
+    public static List<string> Unexpected { get; } = new();
 
     public List<string> Shown { get; } = new();
 
-    public void Dispose() => _timer.Dispose();
+    /// <summary>
+    /// Starts answering on the calling UI thread.
+    /// </summary>
+    public static void Start()
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
+            {
+                if (!Answered.Add(box))
+                    continue;
+                (_current?.Shown ?? Unexpected).Add(Ui.Get<string>(box, "msgbox_text"));
+                box.DialogResult = _current?._answers.Count > 0 ? _current._answers.Dequeue() : DialogResult.OK;
+            }
+        };
+        timer.Start();
+    }
+
+    public void Dispose() => _current = null;
 }
