@@ -108,6 +108,30 @@ public class ImportTests
     }
 
     [Fact]
+    public void ReassignOptionsRenumberAndRedateEveryInvoiceAfterTheLast()
+    {
+        using var server = new TestServer();
+        Ui.Run(() =>
+        {
+            Ui.SignIn();
+            Settings.Default.MappingId = TestServer.GregorianMappingId;
+            var last = new DateTime(2026, 11, 1, 10, 0, 0);
+            Store(server, new IntamediaInvoice { InvoiceNumber = 500, DateTime = last });
+            using var form = Open();
+            var mapping = (ExcelMapping)Ui.Get<ComboBox>(form, "cmbMapping").SelectedItem;
+            mapping.Options.Single(o => o.OptionName == "reassignDateTime").OptionValue = "true";
+            var file = Xlsx(
+                new object?[] { 7, "2026-11-20", "علی", "A1", "دفتر", 1, "1627", 1000, 0, 10, null, null },
+                new object?[] { 3, "2026-11-21", "رضا", "A2", "برنج", 1, "164", 2000, 0, 10, null, null });
+            using var boxes = new MessageBoxes();
+            Import(form, file);
+
+            Assert.Equal(new[] { (500L, last, (string?)null), (501L, last.AddSeconds(2), "رضا"), (502L, last.AddSeconds(3), "علی") },
+                Stored(server).Select(i => (i.InvoiceNumber, i.DateTime, i.BuyerName)));
+        });
+    }
+
+    [Fact]
     public void BatchesUploadTheSameInvoicesButOnlyThoseOfTheWorkspaceMemory()
     {
         using var server = new TestServer();
