@@ -671,7 +671,9 @@ public partial class MainForm : Form
         else
         {
             // This first pass assigns all dates and numbers before any upload. If a later batch is
-            // abandoned, the invoices in it keep their assigned values only in memory.
+            // abandoned, the invoices in it keep their assigned values only in memory. As in the
+            // one-by-one path, only invoices whose tax id passes the memory id check are uploaded.
+            var toUpload = new List<IntamediaInvoice>();
             foreach (var invoice in invoices.OrderBy(a => a.InvoiceNumber).ThenBy(a => a.DateTime))
             {
                 lblStatus.Text = $"مرحلهٔ ۳ - ایجاد صورتحسابها ... {index} از {count}";
@@ -690,14 +692,13 @@ public partial class MainForm : Form
                 }
                 if (!taxIdMustMatchMemoryId || string.IsNullOrEmpty(invoice.TaxId) || invoice.TaxId.Contains(wsTaxInfo.TaxMemoryId))
                 {
+                    toUpload.Add(invoice);
                     index++;
                 }
             }
             // The list is sorted again after renumbering. New numbers were handed out in the
-            // previous sort order, so the order is unchanged. As in the one-by-one path, invoices
-            // whose tax id lacks the workspace memory id are not uploaded.
-            var sortedInvoices = invoices.Where(invoice => !taxIdMustMatchMemoryId || string.IsNullOrEmpty(invoice.TaxId) || invoice.TaxId.Contains(wsTaxInfo.TaxMemoryId))
-                .OrderBy(a => a.InvoiceNumber).ThenBy(a => a.DateTime).ToArray();
+            // previous sort order, so the order is unchanged.
+            var sortedInvoices = toUpload.OrderBy(a => a.InvoiceNumber).ThenBy(a => a.DateTime).ToArray();
             var lastSavedIndex = 0;
             // lastSavedIndex is the exclusive end of the chunk. Example: 2,500 invoices with a
             // maximum of 1,000 give chunks [0,1000), [1000,2000) and [2000,2500).
