@@ -23,12 +23,15 @@ public class ImportRuleTests
     /// Reads one row whose cells fill the given fields from column A on.
     /// </summary>
     private static RServiceResult<IntamediaInvoice?> Read(ImportFieldType[] fields, object[] cells,
-        bool isJalali = true, string dateTimeFormat = "yyyy/MM/dd", bool unitName = true)
-    {
-        var mapping = new ExcelMapping
+        bool isJalali = true, string dateTimeFormat = "yyyy/MM/dd", bool unitName = true) =>
+        Read(new ExcelMapping
         {
             Mappings = fields.Select((field, i) => new ExcelColumnMapping { Column = ((char)('A' + i)).ToString(), Field = field }).ToList()
-        };
+        }, cells, isJalali, dateTimeFormat, unitName);
+
+    private static RServiceResult<IntamediaInvoice?> Read(ExcelMapping mapping, object[] cells,
+        bool isJalali = true, string dateTimeFormat = "yyyy/MM/dd", bool unitName = true)
+    {
         var form = FormatterServices.GetUninitializedObject(typeof(MainForm));
         return (RServiceResult<IntamediaInvoice?>)typeof(MainForm).GetMethod("_ImportExcel", BindingFlags.NonPublic | BindingFlags.Instance)!
             .Invoke(form, new object[]
@@ -47,12 +50,7 @@ public class ImportRuleTests
         Assert.Equal(new[] { 0, 25, 26, 27, 701, -1 }, new[] { "A", "z", "AA", "AB", "ZZ", "" }.Select(c => (int)index.Invoke(null, new object[] { c })!));
 
         var mapping = new ExcelMapping { Mappings = { new ExcelColumnMapping { Column = "1", Field = ImportFieldType.BuyerName } } };
-        var result = (RServiceResult<IntamediaInvoice?>)typeof(MainForm).GetMethod("_ImportExcel", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(FormatterServices.GetUninitializedObject(typeof(MainForm)), new object[]
-            {
-                Guid.Empty, Guid.Empty, mapping, new object[] { "x" }, true, false, true, "", true,
-                Types, Patterns, Subjects, People, Flights, PaymentTypes, Means
-            })!;
+        var result = Read(mapping, new object[] { "x" });
         Assert.Null(result.Result);
         Assert.Equal("ستون 1 پیدا نشد.", result.ExceptionString);
     }
