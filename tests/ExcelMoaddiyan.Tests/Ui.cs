@@ -14,12 +14,26 @@ public static class Ui
     // every test's forms live on this one thread.
     private static readonly System.Collections.Concurrent.BlockingCollection<Action> Work = new();
 
+    // Ends when the UI thread has set itself up, or with the reason it could not (no X display, say).
+    private static readonly Task Started;
+
     static Ui()
     {
+        var started = new TaskCompletionSource<bool>();
+        Started = started.Task;
         var thread = new Thread(() =>
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            MessageBoxes.Start();
+            try
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                MessageBoxes.Start();
+            }
+            catch (Exception exception)
+            {
+                started.SetException(exception);
+                return;
+            }
+            started.SetResult(true);
             foreach (var work in Work.GetConsumingEnumerable())
                 work();
         }) { IsBackground = true };
@@ -29,6 +43,7 @@ public static class Ui
 
     public static void Run(Action body)
     {
+        Started.GetAwaiter().GetResult();
         Exception? error = null;
         using var done = new ManualResetEventSlim();
         Work.Add(() =>
