@@ -1080,6 +1080,9 @@ public partial class MainForm : Form
                             case ImportFieldType.ReferringCancelInvoiceDate:
                                 invoice.ReferringCancelInvoiceDate = dateTime;
                                 break;
+                            case ImportFieldType.SettlementDateTime:
+                                invoice.SettlementDateTime = dateTime;
+                                break;
                         }
                         break;
                     case ImportFieldType.RelatedInvoiceTaxId:

@@ -67,8 +67,9 @@ public class ImportRuleTests
         Assert.Equal(new DateTime(2023, 3, 15, 12, 0, 0), Read(date, new object[] { "45000.5" }, false, "yyyy-MM-dd").Result!.DateTime);
         Assert.Contains("FormatException", Read(date, new object[] { "13/03/2024" }, false, "yyyy-MM-dd").ExceptionString);
 
-        var payment = ReadInvoice(new[] { ImportFieldType.PaymentValue, ImportFieldType.PaymentDateTime }, "1000", "1402/12/23");
+        var payment = ReadInvoice(new[] { ImportFieldType.PaymentValue, ImportFieldType.PaymentDateTime, ImportFieldType.SettlementDateTime }, "1000", "1402/12/23", "1402/12/24");
         Assert.Equal(new DateTime(2024, 3, 13), payment.Payments!.Single().DateTime);
+        Assert.Equal(new DateTime(2024, 3, 14), payment.SettlementDateTime);
         Assert.Equal(DateTime.MinValue, payment.DateTime);
     }
 

@@ -16,6 +16,7 @@ public class IntamediaInvoice
     public DateTime? CustomsCottageDate { get; set; }
     public DateTime? IntamediaInsertDate { get; set; }
     public DateTime? ReferringCancelInvoiceDate { get; set; }
+    public DateTime? SettlementDateTime { get; set; }
     public IntamediaInvoiceType? InvoiceType { get; set; }
     public IntamediaInvoicePattern? InvoicePattern { get; set; }
     public IntamediaInvoiceSubject InvoiceSubject { get; set; } = IntamediaInvoiceSubject.Main;
