@@ -281,7 +281,16 @@ public partial class MainForm : Form
             // The row skip count is persisted only when a file is actually chosen.
             Settings.Default.IgnoreTopRows = (int)numIgnoreTopRows.Value;
             Settings.Default.Save();
-            await ImportExcel(dlg.FileName, 0, Settings.Default.IgnoreTopRows);
+            try
+            {
+                await ImportExcel(dlg.FileName, 0, Settings.Default.IgnoreTopRows);
+            }
+            catch (Exception exception)
+            {
+                this.Cursor = Cursors.Default;
+                Enabled = true;
+                MessageBox.Show(exception.ToString());
+            }
         }
     }
 

@@ -37,13 +37,24 @@ public class ImportTests
     }
 
     /// <summary>
-    /// What btnImportExcel_Click runs once a file is chosen.
+    /// Presses the import button and picks the file in the open-file dialog that Mono shows.
     /// </summary>
     private static void Import(MainForm form, string file)
     {
-        var import = (Task)typeof(MainForm).GetMethod("ImportExcel", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(form, new object[] { file, 0, Settings.Default.IgnoreTopRows, 0 })!;
-        Ui.PumpUntil(() => import.IsCompleted);
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            var shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+            if (shown == null)
+                return;
+            timer.Stop();
+            var dialog = Ui.Get<FileDialog>(shown, "owner");
+            T Part<T>(string name) => (T)typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(dialog)!;
+            Part<ComboBox>("fileNameComboBox").Text = file;
+            Part<Button>("openSaveButton").PerformClick();
+        };
+        timer.Start();
+        Ui.Get<Button>(form, "btnImportExcel").PerformClick();
         Ui.PumpUntilIdle(form);
     }
 
@@ -162,7 +173,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void AnUnreadableRowStopsTheImportBeforeAnyUpload()
+    public void AnUnreadableRowOrMappingStopsTheImportBeforeAnyUpload()
     {
         using var server = new TestServer();
         Ui.Run(() =>
@@ -176,6 +187,14 @@ public class ImportTests
             Import(form, file);
 
             Assert.StartsWith($"ورود صورتحساب با ترتیب 2 با این خطا مواجه شد: {Environment.NewLine}خطای پارس تاریخ، ورودی: 2026-13-45", boxes.Shown.Single());
+            Assert.Empty(Stored(server));
+            Assert.True(form.Enabled);
+
+            // A mapping that lacks one of its options is reported, and the form is given back.
+            var mapping = (ExcelMapping)Ui.Get<ComboBox>(form, "cmbMapping").SelectedItem;
+            mapping.Options.RemoveAll(o => o.OptionName == "unitName");
+            Import(form, file);
+            Assert.StartsWith("System.InvalidOperationException", boxes.Shown.Last());
             Assert.Empty(Stored(server));
             Assert.True(form.Enabled);
         });
