@@ -443,7 +443,7 @@ public partial class MainForm : Form
             var rowIsEmpty = true;
             // The row's dictionary values are read by position, and position j is treated as
             // column j, starting from column A.
-            var d = ((IDictionary<string, object>)data[i]).Values;
+            var d = ((IDictionary<string, object>)data[i]).Values.ToArray();
             var rowValues = d.Select(value => value?.ToString() ?? "").ToArray();
             // Rows shorter than maxCell + 1 give shorter arrays. _ImportExcel treats a mapped
             // column beyond the array end as an empty cell.
@@ -456,7 +456,8 @@ public partial class MainForm : Form
                 {
                     rowIsEmpty = false;
                 }
-                row.Add(rowValues[j]);
+                // A date cell is kept as its DateTime, for the Gregorian date path of _ImportExcel.
+                row.Add(d[j] is DateTime ? d[j] : rowValues[j]);
             }
             // The first row that is blank in every copied column ends loading. Filled rows after
             // it are never read, and the status line still reports end of end.

@@ -139,6 +139,11 @@ public class ImportTests
 
             Assert.Equal(new[] { (500L, last, (string?)null), (501L, last.AddSeconds(2), "رضا"), (502L, last.AddSeconds(3), "علی") },
                 Stored(server).Select(i => (i.InvoiceNumber, i.DateTime, i.BuyerName)));
+
+            // Without reassignDateTime a date cell keeps its own date; only the number follows the last.
+            mapping.Options.Single(o => o.OptionName == "reassignDateTime").OptionValue = "false";
+            Import(form, Xlsx(new object?[] { 9, new DateTime(2026, 11, 21), "حسن", "A3", "کابل", 1, "1627", 500, 0, 10, null, null }));
+            Assert.Equal((503L, new DateTime(2026, 11, 21)), Stored(server).Select(i => (i.InvoiceNumber, i.DateTime)).Last());
         });
     }
 
