@@ -523,32 +523,31 @@ public partial class MainForm : Form
             {
                 // This is a linear search for each row, so merging costs grow with the square of
                 // the invoice count.
-                var f = invoices.Where(i => i.InvoiceNumber == invoice.InvoiceNumber);
-                var f1 = f.FirstOrDefault();
-                if (f1 != null)
+                var existing = invoices.Where(i => i.InvoiceNumber == invoice.InvoiceNumber).FirstOrDefault();
+                if (existing != null)
                 {
                     if (invoice.Items != null && invoice.Items.Count > 0)
                     {
-                        if (f1.Items == null)
+                        if (existing.Items == null)
                         {
-                            f1.Items = new List<IntamediaInvoiceItem>();
+                            existing.Items = new List<IntamediaInvoiceItem>();
                         }
                         // A new list is built and assigned, so the merged items go through the
                         // property setter rather than being added to the existing collection in
                         // place.
-                        var items = new List<IntamediaInvoiceItem>(f1.Items);
+                        var items = new List<IntamediaInvoiceItem>(existing.Items);
                         items.AddRange(invoice.Items);
-                        f1.Items = items;
+                        existing.Items = items;
                     }
                     if (invoice.Payments != null && invoice.Payments.Count > 0)
                     {
-                        if (f1.Payments == null)
+                        if (existing.Payments == null)
                         {
-                            f1.Payments = new List<IntamediaInvoicePayment>();
+                            existing.Payments = new List<IntamediaInvoicePayment>();
                         }
-                        var payments = new List<IntamediaInvoicePayment>(f1.Payments);
+                        var payments = new List<IntamediaInvoicePayment>(existing.Payments);
                         payments.AddRange(invoice.Payments);
-                        f1.Payments = payments;
+                        existing.Payments = payments;
                     }
                 }
                 else
