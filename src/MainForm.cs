@@ -427,7 +427,7 @@ public partial class MainForm : Form
         // end is an exclusive index into data. rowLimit 0 means all rows. Otherwise the limit is
         // counted after the skipped rows. Example: skipRows 2 and rowLimit 10 read data rows 2 to
         // 11.
-        var end = rowLimit == 0 ? data.Count() : Math.Min(data.Count, rowLimit + skipRows);
+        var end = rowLimit == 0 ? data.Count : Math.Min(data.Count, rowLimit + skipRows);
         var dtStart = DateTime.Now;
         for (var i = skipRows; i < end; i++)
         {
@@ -947,7 +947,7 @@ public partial class MainForm : Form
 
 
                 // Cell text is trimmed, and the constant is used as written.
-                var val = (colIndex == -1 ? colMap.NoExcelValue : (rowData[colIndex]?.ToString()?.Trim() ?? "")) as string;
+                var val = colIndex == -1 ? colMap.NoExcelValue : (rowData[colIndex]?.ToString()?.Trim() ?? "");
                 // Empty values are skipped, so a blank cell never clears a default or an earlier
                 // value.
                 if (string.IsNullOrEmpty(val))
@@ -994,8 +994,7 @@ public partial class MainForm : Form
                         // throws. It is then retried with the user-defined format.
                         if (isJalali)
                         {
-                            var s = val;
-                            s = s.Trim();
+                            var s = val.Trim();
                             var parsed = false;
                             try
                             {
@@ -1053,7 +1052,7 @@ public partial class MainForm : Form
                             // 1899-12-30 and the fraction is the time of day. Example: 45000.5
                             // gives 2023-03-15 12:00. Anything else must match dateTimeFormat in
                             // en-US, or ParseExact throws and the row fails.
-                            if (colIndex != -1 && rowData[colIndex].GetType() == Type.GetType("System.DateTime"))
+                            if (colIndex != -1 && rowData[colIndex].GetType() == typeof(DateTime))
                             {
                                 dateTime = DateTime.Parse(Convert.ToString(rowData[colIndex]));
                             }
@@ -1063,8 +1062,7 @@ public partial class MainForm : Form
                             }
                             else
                             {
-                                var s = val;
-                                dateTime = DateTime.ParseExact(s, dateTimeFormat, new CultureInfo("en-US"));
+                                dateTime = DateTime.ParseExact(val, dateTimeFormat, new CultureInfo("en-US"));
                             }
                         }
                         if (dateTime == null)
